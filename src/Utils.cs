@@ -1000,7 +1000,9 @@ namespace Allebex
                         BaudRate = (int)hComSettings.iSpeed,
                         DataBits = hComSettings.iDatabits,
                         Parity = (Parity)System.Enum.Parse(typeof(Parity), hComSettings.sParity),
-                        StopBits = (StopBits)temp
+                        StopBits = (StopBits)temp,
+                        ReadTimeout = hComSettings.iTimeout_msec,
+                        WriteTimeout = hComSettings.iTimeout_msec
                     }
                 };
             }
