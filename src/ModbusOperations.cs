@@ -459,8 +459,8 @@ namespace Allebex
                     // Записываем регистры, которые попадают в разные группы регистров [20, 21]
                     aReadedRegs = new ushort[2];
 
-                    aReadedRegs[0] = sCurrentValues.Config_Serial_Lo;
-                    aReadedRegs[1] = sCurrentValues.Config_Serial_Hi;
+                    aReadedRegs[0] = sCurrentValues.Config_Serial_Hi;
+                    aReadedRegs[1] = sCurrentValues.Config_Serial_Lo;
 
                     Modbus.WriteRegisters(Program.hConnection.Port, Program.MODBUS_ADDRESS, 20, aReadedRegs);
                 }
