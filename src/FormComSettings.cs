@@ -379,6 +379,7 @@ namespace Allebex
                             label_autoconnect.Text = "Данные получены";
                             label_autoconnect.Visible = true;
 
+                            hCom.sName = _serialPort.PortName;
                             hCom.sParity = Program.paritet2;
                             hCom.iSpeed = Program.speed;
                             hCom.sSbits = Program.stop;

@@ -36,7 +36,7 @@ namespace Allebex
 
         public static void WriteRegisterWithDelay(SerialPort port, byte slave, ushort address, ushort value, int delay)
         {
-            Exchange(port, slave, 0x06, new ushort[] { address, value }, 0, 4, delay);
+            Exchange(port, slave, 0x06, new ushort[] { address, value }, -1, 4, delay);
         }
 
         public static void WriteRegisters(SerialPort port, byte slave, ushort start, ushort[] values)
