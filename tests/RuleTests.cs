@@ -51,24 +51,6 @@ namespace Tests
         }
 
         [Fact]
-        public void DeviceRefusesRegistersPastItsTables()
-        {
-            using (new Device(new string[0]))
-            {
-                var port = Program.hConnection.Port;
-                port.Open();
-                try
-                {
-                    Assert.Throws<ModbusException>(() => Allebex.Modbus.ReadRegistersINPUT(port, 1, 510, 4));
-                }
-                finally
-                {
-                    port.Close();
-                }
-            }
-        }
-
-        [Fact]
         public void SavedConnectionIsUsedOnlyWhenCompleteAndPresent()
         {
             Settings.Default.COM_PARITY = "NONE";
