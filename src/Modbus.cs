@@ -61,19 +61,19 @@ namespace Allebex
         }
 
         /// <summary>
-        /// Отправляет кадр из слов words (счётчик байт вставляется после слова byteCountAfter, если оно не -1)
+        /// Отправляет кадр из слов words (перед словом с индексом byteCountAt - счётчик байт остальных слов, -1 - без него)
         /// и возвращает ответ длиной 2 + replyData + 2 байт.
         /// </summary>
-        private static byte[] Exchange(SerialPort port, byte slave, byte function, ushort[] words, int byteCountAfter, int replyData, int delay)
+        private static byte[] Exchange(SerialPort port, byte slave, byte function, ushort[] words, int byteCountAt, int replyData, int delay)
         {
-            int length = 2 + words.Length * 2 + (byteCountAfter < 0 ? 0 : 1);
+            int length = 2 + words.Length * 2 + (byteCountAt < 0 ? 0 : 1);
             byte[] request = new byte[length + 2];
             request[0] = slave;
             request[1] = function;
             int n = 2;
             for (int i = 0; i < words.Length; i++)
             {
-                if (i == byteCountAfter) request[n++] = (byte)((words.Length - i) * 2);
+                if (i == byteCountAt) request[n++] = (byte)((words.Length - i) * 2);
                 request[n++] = (byte)(words[i] >> 8);
                 request[n++] = (byte)words[i];
             }
