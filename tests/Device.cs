@@ -41,6 +41,8 @@ namespace Tests
             stub.Start();
             stub.BeginOutputReadLine();
             Assert.True(started.Wait(10000), "the stand-in device did not start");
+            // Let the cable pass the announcement on: arriving later, it would land in the middle of a reply.
+            Thread.Sleep(200);
         }
 
         /// <summary>The writes the device applied so far, as "h12=0 h13=5".</summary>
