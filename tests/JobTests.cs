@@ -19,11 +19,6 @@ namespace Tests
             return Enumerable.Range(0, 48).Select(i => $"{kind}{i}={first + i}").ToArray();
         }
 
-        static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
         static void Choose(Control control, string list, string value)
         {
             ((ComboBox)control.Controls[list]).SelectedItem = value;
@@ -75,7 +70,7 @@ namespace Tests
                     new object[] { port.PortName, port.BaudRate, port.Parity, port.StopBits, port.ReadTimeout });
                 Assert.Equal("17", Program.fWindow_Main.tool_textbox_modbus_id.Text);
 
-                Utils.structComSettings shown = Field<ControlComSettings>(new FormComSettings(), "controlComSettings1").getComSettings();
+                Utils.structComSettings shown = ((ControlComSettings)new FormComSettings().Controls["controlComSettings1"]).getComSettings();
                 Assert.Equal(new object[] { Device.PortName, 38400u, "Even", "1.5" }, new object[] { shown.sName, shown.iSpeed, shown.sParity, shown.sSbits });
             }
         }
@@ -90,7 +85,8 @@ namespace Tests
                 Program.fWindow_Main = new FormMainView();
                 var dialog = new FormComSettings();
                 IntPtr handle = dialog.Handle;
-                Choose(dialog.Controls["controlComSettings1"], "comboBox_port", Device.PortName);
+                var control = (ControlComSettings)dialog.Controls["controlComSettings1"];
+                Choose(control, "comboBox_port", Device.PortName);
                 var port = new SerialPort(Device.PortName, 9600, Parity.None, 8, StopBits.One);
                 port.Open();
                 // Mono never raises DataReceived, so the test raises the handler as the system would.
@@ -100,7 +96,7 @@ namespace Tests
 
                 Assert.Equal(new object[] { Device.PortName, 4800u, "Odd", "2", (byte)5 },
                     new object[] { Settings.Default.COM_NAME, Settings.Default.COM_SPEED, Settings.Default.COM_PARITY, Settings.Default.COM_STOPBIT, Settings.Default.COM_ADDRESS });
-                Utils.structComSettings shown = Field<ControlComSettings>(dialog, "controlComSettings1").getComSettings();
+                Utils.structComSettings shown = control.getComSettings();
                 Assert.Equal(new object[] { Device.PortName, 4800u, "Odd", "2" }, new object[] { shown.sName, shown.iSpeed, shown.sParity, shown.sSbits });
                 Assert.Equal(5, ((NumericUpDown)dialog.Controls["numericUpDown_modbus_address"]).Value);
                 Assert.Equal("5", Program.fWindow_Main.tool_textbox_modbus_id.Text);
