@@ -366,9 +366,16 @@ namespace Allebex
                 aReadedRegs[1] = sCurrentValues.Config_HART_Address;
 
                 // Registers 1 and 2 go out in one request, still addressed to
-                // Program.MODBUS_ADDRESS. If this throws, the save steps below are skipped,
-                // whether or not the exception is rethrown.
-                Modbus.WriteRegisters(Program.hConnection.Port, Program.MODBUS_ADDRESS, 1, aReadedRegs);
+                // Program.MODBUS_ADDRESS. If a specific slave fails, the save steps below are
+                // skipped; a broadcast gets no reply and is saved all the same.
+                try
+                {
+                    Modbus.WriteRegisters(Program.hConnection.Port, Program.MODBUS_ADDRESS, 1, aReadedRegs);
+                }
+                catch (Exception)
+                {
+                    if (Program.MODBUS_ADDRESS != ModbusOperations.BROADCAST_ADDRESS) throw;
+                }
 
                 Program.hConnection.ClosePort();
 
@@ -508,10 +515,24 @@ namespace Allebex
                 // limit writes.
                 Program.hConnection.OpenPort();
                 
-                Modbus.WriteRegister(Program.hConnection.Port, Program.MODBUS_ADDRESS, 5, sCurrentValues.Config_ValueLow);
+                try
+                {
+                    Modbus.WriteRegister(Program.hConnection.Port, Program.MODBUS_ADDRESS, 5, sCurrentValues.Config_ValueLow);
+                }
+                catch (Exception)
+                {
+                    if (Program.MODBUS_ADDRESS != ModbusOperations.BROADCAST_ADDRESS) throw;
+                }
                 System.Threading.Thread.Sleep(200);
 
-                Modbus.WriteRegister(Program.hConnection.Port, Program.MODBUS_ADDRESS, 6, sCurrentValues.Config_ValueHigh);
+                try
+                {
+                    Modbus.WriteRegister(Program.hConnection.Port, Program.MODBUS_ADDRESS, 6, sCurrentValues.Config_ValueHigh);
+                }
+                catch (Exception)
+                {
+                    if (Program.MODBUS_ADDRESS != ModbusOperations.BROADCAST_ADDRESS) throw;
+                }
 
                 Program.hConnection.ClosePort();
 

@@ -197,6 +197,14 @@ namespace Tests
                 var read = new Utils.structDgsConfig(1);
                 ModbusOperations.readConfigValues(ref read);
                 Assert.Equal(0x5207, read.Config_RS_AddressAndSpeed);
+
+                // A broadcast write gets no reply; the new line is saved all the same.
+                Program.MODBUS_ADDRESS = ModbusOperations.BROADCAST_ADDRESS;
+                config.Config_RS_AddressAndSpeed = 0x0308;
+                ModbusOperations.writeConnectValues(config);
+                Assert.EndsWith("h1=" + 0x0308 + " h2=3", device.Writes);
+                Assert.Equal(new object[] { (byte)8, (byte)8, 9600u, "None", "1" },
+                    new object[] { Program.MODBUS_ADDRESS, Settings.Default.COM_ADDRESS, Settings.Default.COM_SPEED, Settings.Default.COM_PARITY, Settings.Default.COM_STOPBIT });
             }
         }
 
