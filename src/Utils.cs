@@ -806,8 +806,8 @@ namespace Allebex
             if (DataBits == 0) return false;
             string[] ports = SerialPort.GetPortNames();
             string name = Properties.Settings.Default.COM_NAME;
-            if (Array.FindAll(ports, s => s.Equals(name)).Length != 0) return Boolean.Parse("true");
-            return Boolean.Parse("false");
+            if (Array.FindAll(ports, s => s.Equals(name)).Length != 0) return true;
+            return false;
         }
 
 
