@@ -242,8 +242,8 @@ namespace Allebex
         /// <summary>
         /// value must have at least 3 elements: [0] and [1] receive input registers 366 and 367,
         /// and [2] receives input register 256. No failure is rethrown. For a specific slave a
-        /// failure sets bit 3 of Program.DEVICE_DISABLE_FEATURES instead, and value keeps whatever
-        /// was stored before the failure.
+        /// failure sets the DISABLE_Tables bit of Program.DEVICE_DISABLE_FEATURES instead, and
+        /// value keeps whatever was stored before the failure.
         /// </summary>
         public static void readHWInfo(ref ushort[] value)
         {
@@ -264,7 +264,7 @@ namespace Allebex
             }
             catch (Exception)
             {
-                if (Program.MODBUS_ADDRESS != ModbusOperations.BROADCAST_ADDRESS) Program.DEVICE_DISABLE_FEATURES = BitOperations.setBit(Program.DEVICE_DISABLE_FEATURES, 3, 1);
+                if (Program.MODBUS_ADDRESS != ModbusOperations.BROADCAST_ADDRESS) Program.DEVICE_DISABLE_FEATURES = BitOperations.setBit(Program.DEVICE_DISABLE_FEATURES, (int)Utils.eDisablesFields.DISABLE_Tables, 1);
             }
             finally
             {

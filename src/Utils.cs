@@ -719,7 +719,7 @@ namespace Allebex
 
         public static string shortArrToAscii_Subscript(ushort[] array)
         {
-            if (BitOperations.getBit(Program.DEVICE_DISABLE_FEATURES, 4) == 1)
+            if (BitOperations.getBit(Program.DEVICE_DISABLE_FEATURES, (int)eDisablesFields.isOptosense) == 1)
             {
                 for (int i = 0; i < array.Length; i++) array[i] = BitOperations.SwapUInt16(array[i]);
             }
@@ -776,7 +776,7 @@ namespace Allebex
                 }
             }
 
-            if (BitOperations.getBit(Program.DEVICE_DISABLE_FEATURES, 4) == 1)
+            if (BitOperations.getBit(Program.DEVICE_DISABLE_FEATURES, (int)eDisablesFields.isOptosense) == 1)
             {
                 for (int i = 0; i < array.Length; i++) array[i] = BitOperations.SwapUInt16(array[i]);
             }
