@@ -734,40 +734,40 @@ namespace Allebex
             {
                 switch (byteArray[i])
                 {
-                    case 0x7:
+                    case (byte)eSubscriptCode.SubscriptX:
                         str += listSubscriptLetters.ElementAt(0).ToString();
                         break;
-                    case 0x8:
+                    case (byte)eSubscriptCode.SubscriptY:
                         str += listSubscriptLetters.ElementAt(1).ToString();
                         break;
-                    case 0x1D:
+                    case (byte)eSubscriptCode.Subscript0:
                         str += listSubscriptLetters.ElementAt(2).ToString();
                         break;
-                    case 0x1C:
+                    case (byte)eSubscriptCode.Subscript1:
                         str += listSubscriptLetters.ElementAt(3).ToString();
                         break;
-                    case 0xC:
+                    case (byte)eSubscriptCode.Subscript2:
                         str += listSubscriptLetters.ElementAt(4).ToString();
                         break;
-                    case 0xE:
+                    case (byte)eSubscriptCode.Subscript3:
                         str += listSubscriptLetters.ElementAt(5).ToString();
                         break;
-                    case 0x9:
+                    case (byte)eSubscriptCode.Subscript4:
                         str += listSubscriptLetters.ElementAt(6).ToString();
                         break;
-                    case 0x10:
+                    case (byte)eSubscriptCode.Subscript5:
                         str += listSubscriptLetters.ElementAt(7).ToString();
                         break;
-                    case 0x14:
+                    case (byte)eSubscriptCode.Subscript6:
                         str += listSubscriptLetters.ElementAt(8).ToString();
                         break;
-                    case 0x15:
+                    case (byte)eSubscriptCode.Subscript7:
                         str += listSubscriptLetters.ElementAt(9).ToString();
                         break;
-                    case 0x17:
+                    case (byte)eSubscriptCode.Subscript8:
                         str += listSubscriptLetters.ElementAt(10).ToString();
                         break;
-                    case 0x1A:
+                    case (byte)eSubscriptCode.Subscript9:
                         str += listSubscriptLetters.ElementAt(11).ToString();
                         break;
                     default:
