@@ -308,14 +308,14 @@ namespace Allebex
                     return;
 
                 // Each event reads exactly 16 bytes and decodes them as ASCII into one message.
-                byte[] rxBytes = new byte[16];
+                byte[] rxBytes = new byte[MESSAGE_LENGTH];
 
                 // ждем пока не получим 16 байт с последовательного порта
-                while (_serialPort.BytesToRead < 16)
+                while (_serialPort.BytesToRead < MESSAGE_LENGTH)
                 {
 
                 }
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < MESSAGE_LENGTH; i++)
                 {
                     rxBytes[i] = (byte)_serialPort.ReadByte();
                 }
