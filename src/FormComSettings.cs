@@ -126,8 +126,7 @@ namespace Allebex
                     return;
                 }
 
-                Utils.structComSettings test = controlComSettings1.getComSettings();
-                _serialPort.PortName = test.sName;
+                _serialPort.PortName = controlComSettings1.getComSettings().sName;
                 // The device announces itself at fixed settings of 9600 baud, 8 data bits, no
                 // parity and one stop bit. Only the port name is taken from the user's selection.
                 _serialPort.BaudRate = 9600;
@@ -343,16 +342,16 @@ namespace Allebex
                 System.Console.WriteLine($"Получено сообщение: {message}");
 
                 // Разбираем сообщение на поля
-                string[] str0 = message.Trim().Split('-');
+                string[] fields = message.Trim().Split('-');
                 // Input with fewer than four dash-separated fields is ignored without setting a
                 // result, so the wait ends by timeout. The fields are address, speed, stop bits
                 // and parity, e.g. "001-9600-1-NON" gives address 1.
-                if (str0.Length >= 4)
+                if (fields.Length >= 4)
                 {
-                    Program.adress = int.Parse(str0[0].TrimStart('0'));
-                    Program.speed = uint.Parse(str0[1]);
-                    Program.stop = str0[2];
-                    Program.paritet = str0[3].Trim();
+                    Program.adress = int.Parse(fields[0].TrimStart('0'));
+                    Program.speed = uint.Parse(fields[1]);
+                    Program.stop = fields[2];
+                    Program.paritet = fields[3].Trim();
 
                     // Parity arrives as a three-letter code; any code not listed falls back to
                     // "None".
