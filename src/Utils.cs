@@ -973,20 +973,20 @@ namespace Allebex
 
         public static bool createConnection(structComSettings hComSettings)
         {
-            int temp = 0;
+            StopBits stopBits = StopBits.None;
             switch (hComSettings.sSbits)
             {
                 case "1":
-                    temp = 1;
+                    stopBits = StopBits.One;
                     break;
                 case "1.5":
-                    temp = 3;
+                    stopBits = StopBits.OnePointFive;
                     break;
                 case "2":
-                    temp = 2;
+                    stopBits = StopBits.Two;
                     break;
                 default:
-                    temp = 0;
+                    stopBits = StopBits.None;
                     break;
             }
 
@@ -1000,7 +1000,7 @@ namespace Allebex
                         BaudRate = (int)hComSettings.iSpeed,
                         DataBits = hComSettings.iDatabits,
                         Parity = (Parity)System.Enum.Parse(typeof(Parity), hComSettings.sParity),
-                        StopBits = (StopBits)temp,
+                        StopBits = stopBits,
                         ReadTimeout = hComSettings.iTimeout_msec,
                         WriteTimeout = hComSettings.iTimeout_msec
                     }
