@@ -383,30 +383,30 @@ namespace Allebex
                 // v[1] is decoded below as the line code.
                 var v = BitOperations.ShortToBytes(sCurrentValues.Config_RS_AddressAndSpeed);
 
-                var speedCode = v[1];
+                var lineCode = v[1];
                 // Line code layout: bits 0 to 3 select the speed, bits 4 and 5 the parity (0 None,
                 // 1 Odd, 2 Even, 3 Unknown), and bit 6 the stop bits (0 gives one, 1 gives two).
                 // For 0x52 this yields Odd parity, 2 stop bits and speed code 2.
-                string connectionConf = ((speedCode & 0x30) >> 4).ToString();
+                string parity = ((lineCode & 0x30) >> 4).ToString();
 
-                if (connectionConf == "0")
+                if (parity == "0")
                 {
-                    connectionConf = "None";
+                    parity = "None";
                 }
-                else if (connectionConf == "1")
+                else if (parity == "1")
                 {
-                    connectionConf = "Odd";
+                    parity = "Odd";
                 }
-                else if (connectionConf == "2")
+                else if (parity == "2")
                 {
-                    connectionConf = "Even";
+                    parity = "Even";
                 }
                 else
                 {
-                    connectionConf = "Unknown";
+                    parity = "Unknown";
                 }
 
-                string stopBit = ((speedCode & 0x40) >> 6).ToString();
+                string stopBit = ((lineCode & 0x40) >> 6).ToString();
 
                 if (stopBit == "0")
                 {
@@ -421,14 +421,14 @@ namespace Allebex
                     stopBit = "Unknown";
                 }
 
-                var kindSpeedCode = (byte)(speedCode & 0x0F);
+                var speedCode = (byte)(lineCode & 0x0F);
                 var dict = Allebex.FormMainView.SpeedCodeHelper.codeToSpeed;
                 // Speed codes missing from FormMainView.SpeedCodeHelper.codeToSpeed fall back to
                 // 9600 baud.
-                int connectionSpeed = dict.ContainsKey(kindSpeedCode) ? dict[kindSpeedCode] : 9600;
+                int connectionSpeed = dict.ContainsKey(speedCode) ? dict[speedCode] : 9600;
 
                 Utils.saveModbusId(v[0]);
-                Utils.saveConnectionPort((uint)connectionSpeed, connectionConf, stopBit);
+                Utils.saveConnectionPort((uint)connectionSpeed, parity, stopBit);
             }
             catch (Exception)
             {
