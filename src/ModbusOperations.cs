@@ -443,16 +443,16 @@ namespace Allebex
 
         public static void writeSerialValues(Utils.structDgsConfig sCurrentValues)
         {
-            // Sequence: unlock with code 45216 in register 12, write registers 20 and 21 in one
-            // request, wait 500 ms, then lock again with 0. writeCodeToDevice opens and closes the
-            // port itself, so the unlock runs before OpenPort and the port is closed again before
-            // the lock.
+            // Sequence: unlock with CODE_SET_SERIAL_NUMBER in register 12, write registers 20 and
+            // 21 in one request, wait 500 ms, then lock again with DEF_CODE_MODE_LOCK.
+            // writeCodeToDevice opens and closes the port itself, so the unlock runs before
+            // OpenPort and the port is closed again before the lock.
             try
             {
                 // Разрешаем запись в параметры 20-29
                 try
                 {
-                    writeCodeToDevice(12, 45216);
+                    writeCodeToDevice(12, (ushort)Utils.SecureCode.CODE_SET_SERIAL_NUMBER);
                 }
                 catch (Exception)
                 {
@@ -483,7 +483,7 @@ namespace Allebex
                 // Запрещаем запись в параметры 20-29
                 try
                 {
-                    writeCodeToDevice(12, 0);
+                    writeCodeToDevice(12, (ushort)Utils.SecureCode.DEF_CODE_MODE_LOCK);
                 }
                 catch (Exception)
                 {
@@ -501,14 +501,15 @@ namespace Allebex
         }
 
         /// <summary>
-        /// Writes registers 5 and 6 one at a time, between code 64205 and code 29332 in register
-        /// 12. Counting the pauses inside writeCodeToDevice, this sleeps 1.9 s in total.
+        /// Writes registers 5 and 6 one at a time, between DEF_CODE_MODE_UNLOCK and
+        /// CODE_CALIB_SAVE in register 12. Counting the pauses inside writeCodeToDevice, this
+        /// sleeps 1.9 s in total.
         /// </summary>
         private static void writeThreshold(Utils.structDgsConfig sCurrentValues)
         {
             try
             {
-                writeCodeToDevice(12, 64205);
+                writeCodeToDevice(12, (ushort)Utils.SecureCode.DEF_CODE_MODE_UNLOCK);
                 System.Threading.Thread.Sleep(1000);
 
                 // writeCodeToDevice closed the port on return, so it is opened again for the two
@@ -536,7 +537,7 @@ namespace Allebex
 
                 Program.hConnection.ClosePort();
 
-                writeCodeToDevice(12, 29332);
+                writeCodeToDevice(12, (ushort)Utils.SecureCode.CODE_CALIB_SAVE);
                 System.Threading.Thread.Sleep(300);
             }
             catch (Exception)
@@ -685,13 +686,14 @@ namespace Allebex
         public static void writeHoldValuesDate(Utils.structDgsConfig sCurrentValues)
         {
             // This uses the same unlock, write, 500 ms pause and lock sequence as
-            // writeSerialValues, with code 45216 sent before registers 216 and 217 are written.
+            // writeSerialValues, with CODE_SET_SERIAL_NUMBER sent before registers 216 and 217
+            // are written.
             try
             {
                 // Разрешаем запись в параметры 20-29
                 try
                 {
-                    writeCodeToDevice(12, 45216);
+                    writeCodeToDevice(12, (ushort)Utils.SecureCode.CODE_SET_SERIAL_NUMBER);
                 }
                 catch (Exception)
                 {
@@ -722,7 +724,7 @@ namespace Allebex
                 // Запрещаем запись в параметры 20-29
                 try
                 {
-                    writeCodeToDevice(12, 0);
+                    writeCodeToDevice(12, (ushort)Utils.SecureCode.DEF_CODE_MODE_LOCK);
                 }
                 catch (Exception)
                 {
@@ -870,7 +872,7 @@ namespace Allebex
         // Функция для выполнения Кalibrate 0
         public static void executeCalibrateZero()
         {
-            // Zero calibration: register 13 is set to 0, then after 1 s code 29332 goes to
+            // Zero calibration: register 13 is set to 0, then after 1 s CODE_CALIB_SAVE goes to
             // register 12, and after another 1 s register 12 is cleared. Counting the pauses
             // inside writeCodeToDevice, this waits about 2.4 s.
             try
@@ -892,7 +894,7 @@ namespace Allebex
                 {
                     // writeCodeToDevice closes the port on return, so from here the port is open
                     // only inside each of those calls.
-                    writeCodeToDevice(12, 29332);
+                    writeCodeToDevice(12, (ushort)Utils.SecureCode.CODE_CALIB_SAVE);
                 }
                 catch (Exception)
                 {
@@ -903,7 +905,7 @@ namespace Allebex
 
                 try
                 {
-                    writeCodeToDevice(12, 0);
+                    writeCodeToDevice(12, (ushort)Utils.SecureCode.DEF_CODE_MODE_LOCK);
                 }
                 catch (Exception)
                 {
@@ -923,9 +925,10 @@ namespace Allebex
         // Функция для выполнения Кalibrate
         public static void executeCalibrate(Utils.structDgsConfig sCurrentValues)
         {
-            // Register 13 gets Config_Calib_Conc, then code 29332 goes to register 12, then 0 goes
-            // to register 12. Unlike executeCalibrateZero, all three writes go directly over the
-            // port opened here. With the 300 ms and 3 s waits, the call blocks for at least 3.3 s.
+            // Register 13 gets Config_Calib_Conc, then CODE_CALIB_SAVE goes to register 12, then
+            // DEF_CODE_MODE_LOCK goes to register 12. Unlike executeCalibrateZero, all three
+            // writes go directly over the port opened here. With the 300 ms and 3 s waits, the
+            // call blocks for at least 3.3 s.
             try
             {
                 Program.hConnection.OpenPort();
@@ -943,7 +946,7 @@ namespace Allebex
 
                 try
                 {
-                    Modbus.WriteRegister(Program.hConnection.Port, Program.MODBUS_ADDRESS, 12, 29332);
+                    Modbus.WriteRegister(Program.hConnection.Port, Program.MODBUS_ADDRESS, 12, (ushort)Utils.SecureCode.CODE_CALIB_SAVE);
                 }
                 catch (Exception)
                 {
@@ -954,7 +957,7 @@ namespace Allebex
 
                 try
                 {
-                    Modbus.WriteRegister(Program.hConnection.Port, Program.MODBUS_ADDRESS, 12, 0);
+                    Modbus.WriteRegister(Program.hConnection.Port, Program.MODBUS_ADDRESS, 12, (ushort)Utils.SecureCode.DEF_CODE_MODE_LOCK);
                 }
                 catch (Exception)
                 {
@@ -992,9 +995,9 @@ namespace Allebex
 
                     writeThreshold(sCurrentValues);
                     System.Threading.Thread.Sleep(300);
-                    // writeThreshold already ends with code 29332 in register 12; this step writes
-                    // 0 there.
-                    writeCodeToDevice(12, 0);
+                    // writeThreshold already ends with CODE_CALIB_SAVE in register 12; this step
+                    // writes DEF_CODE_MODE_LOCK there.
+                    writeCodeToDevice(12, (ushort)Utils.SecureCode.DEF_CODE_MODE_LOCK);
                     System.Threading.Thread.Sleep(300);
                     // Register 3 is cleared and then set to 128 again, so it ends at 128 whatever
                     // it held before. Counting the pauses inside writeCodeToDevice and
